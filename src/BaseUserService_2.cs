@@ -33,6 +33,22 @@ namespace VelraTro.Services
             return SignInAsync<TUser, TResult>(user, accountType, isPersistent, cancellationToken);
         }
 
+        protected virtual async Task<TResult> SignInAsync<TUserData, TResult>(TUserData user, string password, string accountType, bool isPersistent = true, CancellationToken cancellationToken = default)
+            where TResult : BaseTokenResponse
+        {
+            if (user is not IUser<TKey> data || data.AccessFailedCount >= _AccessFailedMaxCount)
+            {
+                return null;
+            }
+            if (!CurrentPasswordHasher.VerifyHashedPassword(data.PasswordHash, password))
+            {
+                data.AccessFailedCount++;
+                await UpdateBySignInAsync(user, cancellationToken).ConfigureAwait(false);
+                return null;
+            }
+            return await SignInAsync<TUserData, TResult>(user, accountType, isPersistent, cancellationToken).ConfigureAwait(false);
+        }
+
         protected virtual async Task<TResult> SignInAsync<TUserData, TResult>(TUserData user, string accountType, bool isPersistent = true, CancellationToken cancellationToken = default)
             where TResult : BaseTokenResponse
         {

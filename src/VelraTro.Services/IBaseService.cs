@@ -1,7 +1,6 @@
 using DotNetCore.CAP;
 using VelraTro.DataAccess;
 using VelraTro.IdentityModel.Tokens;
-using VelraTro.Localization.Abstractions;
 using VelraTro.Model;
 using Microsoft.Extensions.DependencyInjection;
 using System;

@@ -1,6 +1,5 @@
 using DotNetCore.CAP;
 using VelraTro.Common;
-using VelraTro.Identity.Auth;
 using VelraTro.Model;
 using System;
 using System.Collections.Generic;

@@ -73,6 +73,11 @@ namespace VelraTro.Services
         public TValue GetUserId<TValue>() where TValue : IConvertible => Context.GetUserId<TValue>();
 
         /// <summary>
+        /// 获取当前用户Id
+        /// </summary>
+        public long UserId => GetUserId<long>();
+
+        /// <summary>
         /// 获取项目Id
         /// </summary>
         /// <returns></returns>

@@ -108,7 +108,7 @@ public static class BaseServiceExtentions
         personnelId = personnelId > 0 ? personnelId : service.GetUserId<long>();
 
         // not valid personnel info
-        if (personnelId < 0)
+        if (personnelId <= 0)
         {
             return info;
         }
@@ -204,5 +204,5 @@ public static class BaseServiceExtentions
     private static bool IsSupportedHeader(KeyValuePair<string, Microsoft.Extensions.Primitives.StringValues> header)
         => !_unsupportedHeaders.Contains(header.Key.ToLower());
 
-    private static readonly string[] _unsupportedHeaders = ["host"];
+    private static readonly string[] _unsupportedHeaders = ["host", "accept-encoding", "connection", "keep-alive", "proxy-connection", "te", "trailer", "transfer-encoding", "upgrade", "expect"];
 }

@@ -121,6 +121,7 @@ public class CurrentAccountTests : IClassFixture<LaborAccountStub>
         incoming.Request.Scheme = "http";
         incoming.Request.Host = new HostString(_stub.BaseAddress.Authority);
         incoming.Request.Headers["X-Trace"] = "t1";
+        incoming.Request.Headers["Transfer-Encoding"] = "chunked";
         var (service, _) = Create(new Uri("http://127.0.0.1:9/"), incoming: incoming);
 
         Assert.Equal("Han Meimei", (await service.GetPersonnelInfoAsync(personnelId: 1002)).AccountName);

@@ -69,6 +69,27 @@ public class RequestHeaderPropagationHandlerTests
     }
 
     [Fact]
+    public async Task Compression_and_hop_by_hop_headers_are_not_passed_on()
+    {
+        var incoming = new DefaultHttpContext();
+        incoming.Request.Scheme = "http";
+        incoming.Request.Host = new HostString("incoming.example");
+        incoming.Request.Headers["Accept-Encoding"] = "gzip, br";
+        incoming.Request.Headers["Connection"] = "Upgrade";
+        incoming.Request.Headers["Upgrade"] = "websocket";
+        incoming.Request.Headers["Expect"] = "100-continue";
+        incoming.Request.Headers["Transfer-Encoding"] = "chunked";
+
+        var (request, _) = await SendAsync(incoming);
+
+        Assert.Empty(request.Headers.AcceptEncoding);
+        Assert.Empty(request.Headers.Connection);
+        Assert.Empty(request.Headers.Upgrade);
+        Assert.Empty(request.Headers.Expect);
+        Assert.Empty(request.Headers.TransferEncoding);
+    }
+
+    [Fact]
     public async Task Without_an_incoming_request_the_client_identifies_itself()
     {
         var (request, _) = await SendAsync(null);

@@ -58,7 +58,7 @@ namespace System.Net.Http
 
                     foreach (var header in _accessor.HttpContext.Request.Headers) //If request then get headers
                     {
-                        if (!headers.ContainsKey(header.Key))
+                        if (!headers.ContainsKey(header.Key) && !_connectionHeaders.Contains(header.Key, StringComparer.OrdinalIgnoreCase))
                         {
                             headers.Add(header.Key, header.Value);
                         }
@@ -166,6 +166,9 @@ namespace System.Net.Http
 
             return base.SendAsync(request, cancellationToken);
         }
+
+        // compression and hop-by-hop headers belong to the incoming connection; HttpClient sets its own
+        private static readonly string[] _connectionHeaders = { HeaderNames.AcceptEncoding, HeaderNames.Connection, HeaderNames.KeepAlive, HeaderNames.ProxyConnection, HeaderNames.TE, HeaderNames.Trailer, HeaderNames.TransferEncoding, HeaderNames.Upgrade, HeaderNames.Expect };
 
         private static bool IsSensitiveHeader(string key)
         {

@@ -24,21 +24,21 @@ namespace System.Net.Http
 
         protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
         {
-            var _logger = _provider.GetService<Microsoft.Extensions.Logging.ILogger<RequestHeaderPropagationHandler>>();
+            var logger = _provider.GetService<ILogger<RequestHeaderPropagationHandler>>();
 
             try
             {
-                var _accessor = _provider.GetService<IHttpContextAccessor>();
+                var accessor = _provider.GetService<IHttpContextAccessor>();
 
-                var _sb = new System.Text.StringBuilder();
+                var builder = new StringBuilder();
 
-                IList<string> _successList = new List<string>();
-                IList<string> _failList = new List<string>();
+                IList<string> successList = new List<string>();
+                IList<string> failList = new List<string>();
 
-                _sb.AppendLine("===========================================================================");
+                builder.AppendLine("===========================================================================");
 
-                _sb.AppendFormat("请求时间：{0}", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
-                _sb.AppendLine();
+                builder.AppendFormat("请求时间：{0}", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
+                builder.AppendLine();
 
                 var requestSourceUrl = request.RequestUri.AbsoluteUri;
 
@@ -46,17 +46,17 @@ namespace System.Net.Http
                 var headers = new HeaderDictionary();
                 string referer = string.Empty;
 
-                if (_accessor != null
-                    && _accessor.HttpContext != null
-                    && _accessor.HttpContext.Request != null
-                    && _accessor.HttpContext.Request.Headers != null) //Check Request is available.
+                if (accessor != null
+                    && accessor.HttpContext != null
+                    && accessor.HttpContext.Request != null
+                    && accessor.HttpContext.Request.Headers != null) //Check Request is available.
                 {
-                    referer = _accessor.HttpContext.Request.Url().AbsoluteUri;
+                    referer = accessor.HttpContext.Request.Url().AbsoluteUri;
 
-                    _sb.AppendFormat("请求源头：{0}", referer);
-                    _sb.AppendLine();
+                    builder.AppendFormat("请求源头：{0}", referer);
+                    builder.AppendLine();
 
-                    foreach (var header in _accessor.HttpContext.Request.Headers) //If request then get headers
+                    foreach (var header in accessor.HttpContext.Request.Headers) //If request then get headers
                     {
                         if (!headers.ContainsKey(header.Key) && !_connectionHeaders.Contains(header.Key, StringComparer.OrdinalIgnoreCase))
                         {
@@ -78,7 +78,7 @@ namespace System.Net.Http
 
                     if (!headers.ContainsKey("AppType"))
                     {
-                        headers.Add("AppType", System.Reflection.Assembly.GetEntryAssembly().GetName().Name);
+                        headers.Add("AppType", Assembly.GetEntryAssembly().GetName().Name);
                     }
 
                     if (!headers.ContainsKey("ClientType"))
@@ -94,74 +94,63 @@ namespace System.Net.Http
 
                 foreach (var header in headers)
                 {
-                    var __values = header.Value;
-
-                    var __array = new string[__values.Count];
-
-                    var __index = 0;
-                    foreach (string value in __values)
-                    {
-                        __array[__index] = value;
-                        __index += 1;
-                    }
-
-                    var __headerValue = __array;
+                    var headerValue = header.Value.ToArray();
 
                     if (string.Equals(header.Key, HeaderNames.Host, StringComparison.OrdinalIgnoreCase))
                     {
-                        __headerValue = new string[] { request.RequestUri.Host };
+                        headerValue = new string[] { request.RequestUri.Host };
                     }
 
                     if (string.Equals(header.Key, "Origin-Request-Url", StringComparison.OrdinalIgnoreCase))
                     {
-                        __headerValue = new string[] { requestSourceUrl };
+                        headerValue = new string[] { requestSourceUrl };
                     }
 
                     if (string.Equals(header.Key, HeaderNames.Referer, StringComparison.OrdinalIgnoreCase) && referer.HasVal())
                     {
-                        __headerValue = new string[] { referer };
+                        headerValue = new string[] { referer };
                     }
 
-                    var success = request.Headers.TryAddWithoutValidation(header.Key, __headerValue);
+                    var success = request.Headers.TryAddWithoutValidation(header.Key, headerValue);
 
-                    var __logValue = IsSensitiveHeader(header.Key) ? "******" : string.Join(",", __headerValue);
+                    var logValue = IsSensitiveHeader(header.Key) ? "******" : string.Join(",", headerValue);
 
                     if (!success)
                     {
-                        _failList.Add(string.Format("\t\t{0}={1}", header.Key, __logValue));
+                        failList.Add(string.Format("\t\t{0}={1}", header.Key, logValue));
                         continue;
                     }
 
-                    _successList.Add(string.Format("\t\t{0}={1}", header.Key, __logValue));
+                    successList.Add(string.Format("\t\t{0}={1}", header.Key, logValue));
                 }
 
-                _sb.AppendFormat("请求目标：{0}", requestSourceUrl);
-                _sb.AppendLine();
+                builder.AppendFormat("请求目标：{0}", requestSourceUrl);
+                builder.AppendLine();
 
-                if (_successList.HasVal() || _failList.HasVal())
+                if (successList.HasVal() || failList.HasVal())
                 {
-                    _sb.AppendLine("传递请求头：");
+                    builder.AppendLine("传递请求头：");
 
-                    if (_successList.HasVal())
+                    if (successList.HasVal())
                     {
-                        _sb.AppendLine("\t传递成功：");
-                        _sb.AppendLine(string.Join(Environment.NewLine, _successList));
+                        builder.AppendLine("\t传递成功：");
+                        builder.AppendLine(string.Join(Environment.NewLine, successList));
                     }
 
-                    if (_failList.HasVal())
+                    if (failList.HasVal())
                     {
-                        _sb.AppendLine("\t传递失败：");
-                        _sb.AppendLine(string.Join(Environment.NewLine, _failList));
+                        builder.AppendLine("\t传递失败：");
+                        builder.AppendLine(string.Join(Environment.NewLine, failList));
                     }
                 }
 
-                _sb.AppendLine("===========================================================================");
+                builder.AppendLine("===========================================================================");
 
-                _logger?.LogInformation(_sb.ToString().Trim());
+                logger?.LogInformation(builder.ToString().Trim());
             }
             catch (Exception ex)
             {
-                _logger?.LogError(ex, ex.Message);
+                logger?.LogError(ex, ex.Message);
             }
 
             return base.SendAsync(request, cancellationToken);

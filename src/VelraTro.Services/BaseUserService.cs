@@ -58,12 +58,12 @@ namespace VelraTro.Services
             decimal code = RandomUtil.GetUserId(refreshToken);
 
             long id = (code / 100).ToLong();
-            byte db = Convert.ToByte(code - (decimal)id * 100);
+            byte accountType = Convert.ToByte(code - (decimal)id * 100);
 
             return Task.FromResult(new UserKey<TKey>
             {
                 Id = id.ChangeType<TKey>(),
-                AccocuntType = AccountTypeToStringe(db),
+                AccocuntType = AccountTypeToStringe(accountType),
             });
         }
 
@@ -108,11 +108,10 @@ namespace VelraTro.Services
 
         protected virtual byte AccountTypeToByte(string accountType)
         {
-            byte result = 0;
             if (!string.IsNullOrWhiteSpace(accountType))
             {
                 accountType = accountType.ToUpper().Trim();
-                result = accountType switch
+                return accountType switch
                 {
                     "MEMBER" => 20,
                     "EMPLOYEE" => 30,
@@ -124,9 +123,8 @@ namespace VelraTro.Services
                     "PLATFORM_ACCOUNT" => 99,
                     _ => 0,
                 };
-                return result;
             }
-            return result;
+            return 0;
         }
 
         protected virtual string AccountTypeToStringe(byte accountType)

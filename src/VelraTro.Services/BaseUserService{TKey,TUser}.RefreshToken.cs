@@ -19,12 +19,12 @@ namespace VelraTro.Services
             decimal code = RandomUtil.GetUserId(refreshToken);
 
             long id = (code / 100).ToLong();
-            byte db = Convert.ToByte(code - (decimal)id * 100);
+            byte accountType = Convert.ToByte(code - (decimal)id * 100);
 
             return Task.FromResult(new UserKey<TKey>
             {
                 Id = id.ChangeType<TKey>(),
-                AccocuntType = AccountTypeToStringe(db),
+                AccocuntType = AccountTypeToStringe(accountType),
             });
         }
 

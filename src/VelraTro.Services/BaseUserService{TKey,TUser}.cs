@@ -78,11 +78,10 @@ namespace VelraTro.Services
 
         protected virtual byte AccountTypeToByte(string accountType)
         {
-            byte result = 0;
             if (!string.IsNullOrWhiteSpace(accountType))
             {
                 accountType = accountType.ToUpper().Trim();
-                result = accountType switch
+                return accountType switch
                 {
                     "MEMBER" => 20,
                     "EMPLOYEE" => 30,
@@ -94,9 +93,8 @@ namespace VelraTro.Services
                     "PLATFORM_ACCOUNT" => 99,
                     _ => 0,
                 };
-                return result;
             }
-            return result;
+            return 0;
         }
 
         protected virtual string AccountTypeToStringe(byte accountType)

@@ -58,9 +58,7 @@ namespace VelraTro.Services
         {
             var data = Get(id);
 
-            var response = ConvertHelper.Convert<TResponse>(data);
-
-            return response;
+            return ConvertHelper.Convert<TResponse>(data);
         }
 
         /// <summary>
@@ -111,9 +109,7 @@ namespace VelraTro.Services
         {
             var data = Get(sql, param, commandTimeout, commandType);
 
-            var response = ConvertHelper.Convert<TResponse>(data);
-
-            return response;
+            return ConvertHelper.Convert<TResponse>(data);
         }
 
         /// <summary>
@@ -162,9 +158,7 @@ namespace VelraTro.Services
                 return default;
             }
 
-            var result = ConvertHelper.ConvertAll<T, TResponse>(list);
-
-            return result;
+            return ConvertHelper.ConvertAll<T, TResponse>(list);
         }
 
         /// <summary>
@@ -227,9 +221,7 @@ namespace VelraTro.Services
                 return default;
             }
 
-            var result = ConvertHelper.ConvertAll<T, TResponse>(list);
-
-            return result;
+            return ConvertHelper.ConvertAll<T, TResponse>(list);
         }
 
         /// <summary>
@@ -285,9 +277,7 @@ namespace VelraTro.Services
                 return default;
             }
 
-            var result = ConvertHelper.ConvertAll<T, TResponse>(list);
-
-            return result;
+            return ConvertHelper.ConvertAll<T, TResponse>(list);
         }
 
         /// <summary>
@@ -336,9 +326,7 @@ namespace VelraTro.Services
                 return default;
             }
 
-            var result = ConvertHelper.ConvertAll<T, TResponse>(list);
-
-            return result;
+            return ConvertHelper.ConvertAll<T, TResponse>(list);
         }
 
         /// <summary>
@@ -401,9 +389,7 @@ namespace VelraTro.Services
                 return default;
             }
 
-            var result = ConvertHelper.ConvertAll<T, TResponse>(list);
-
-            return result;
+            return ConvertHelper.ConvertAll<T, TResponse>(list);
         }
 
         /// <summary>
@@ -459,9 +445,7 @@ namespace VelraTro.Services
                 return default;
             }
 
-            var result = ConvertHelper.ConvertAll<T, TResponse>(list);
-
-            return result;
+            return ConvertHelper.ConvertAll<T, TResponse>(list);
         }
 
         /// <summary>
@@ -504,9 +488,7 @@ namespace VelraTro.Services
                 return default;
             }
 
-            var result = ConvertHelper.ConvertAll<T, TResponse>(list);
-
-            return result;
+            return ConvertHelper.ConvertAll<T, TResponse>(list);
         }
 
         /// <summary>
@@ -540,9 +522,7 @@ namespace VelraTro.Services
                 return default;
             }
 
-            var result = ConvertHelper.ConvertAll<T, TResponse>(list);
-
-            return result;
+            return ConvertHelper.ConvertAll<T, TResponse>(list);
         }
 
         /// <summary>
@@ -585,9 +565,7 @@ namespace VelraTro.Services
                 return default;
             }
 
-            var result = ConvertHelper.ConvertAll<T, TResponse>(list);
-
-            return result;
+            return ConvertHelper.ConvertAll<T, TResponse>(list);
         }
 
         /// <summary>
@@ -624,9 +602,7 @@ namespace VelraTro.Services
                 return default;
             }
 
-            var result = ConvertHelper.ConvertAll<T, TResponse>(list);
-
-            return result;
+            return ConvertHelper.ConvertAll<T, TResponse>(list);
         }
 
         /// <summary>
@@ -846,9 +822,7 @@ namespace VelraTro.Services
                 return default;
             }
 
-            var result = ConvertHelper.Convert<T, TResponse>(items);
-
-            return result;
+            return ConvertHelper.Convert<T, TResponse>(items);
         }
 
         /// <summary>
@@ -903,9 +877,7 @@ namespace VelraTro.Services
                 return default;
             }
 
-            var result = ConvertHelper.Convert<T, TResponse>(items);
-
-            return result;
+            return ConvertHelper.Convert<T, TResponse>(items);
         }
 
         /// <summary>
@@ -968,9 +940,7 @@ namespace VelraTro.Services
                 return default;
             }
 
-            var result = ConvertHelper.Convert<T, TResponse>(items);
-
-            return result;
+            return ConvertHelper.Convert<T, TResponse>(items);
         }
 
         /// <summary>
@@ -1027,9 +997,7 @@ namespace VelraTro.Services
                 return default;
             }
 
-            var result = ConvertHelper.Convert<T, TResponse>(items);
-
-            return result;
+            return ConvertHelper.Convert<T, TResponse>(items);
         }
 
         /// <summary>

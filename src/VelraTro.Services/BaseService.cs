@@ -46,14 +46,14 @@ namespace VelraTro.Services
 
         #region 私有变量
 
-        private readonly System.IServiceProvider _provider;
+        private readonly IServiceProvider _provider;
 
         #endregion 私有变量
 
         /// <summary>
         /// 获取服务提供程序实例
         /// </summary>
-        public System.IServiceProvider Service => _provider;
+        public IServiceProvider Service => _provider;
 
         /// <summary>
         /// 获取是否已登录

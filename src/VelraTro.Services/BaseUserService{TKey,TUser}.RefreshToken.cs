@@ -1,10 +1,13 @@
 using VelraTro.Common;
 using VelraTro.DataAccess;
 using VelraTro.Identity;
+using VelraTro.IdentityModel.Tokens;
 using VelraTro.Model;
+using Microsoft.AspNetCore.Authentication;
 using Microsoft.Extensions.DependencyInjection;
 using System;
 using System.Linq;
+using System.Security.Claims;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -49,16 +52,16 @@ namespace VelraTro.Services
 
                 if (!string.IsNullOrWhiteSpace(authorization))
                 {
-                    var securityToken = Context.Service.GetRequiredService<VelraTro.IdentityModel.Tokens.ISecurityToken>();
+                    var securityToken = Context.Service.GetRequiredService<ISecurityToken>();
                     var ticket = securityToken.RetrieveAuthenticationTicket(authorization);
-                    var identity = (System.Security.Claims.ClaimsIdentity)ticket?.Principal?.Identity;
+                    var identity = (ClaimsIdentity)ticket?.Principal?.Identity;
                     if (identity is not null)
                     {
                         var claims = identity.Claims.ToList();
                         claims.RemoveAll(c => c.Type.Equals("http://schemas.xmlsoap.org/ws/2009/09/identity/claims/VelraTro/account/securitystamp"));
-                        claims.Add(new System.Security.Claims.Claim("http://schemas.xmlsoap.org/ws/2009/09/identity/claims/VelraTro/account/securitystamp", securityStamp, "http://www.w3.org/2001/XMLSchema#string"));
-                        identity = new System.Security.Claims.ClaimsIdentity(claims, identity.AuthenticationType, "http://schemas.xmlsoap.org/ws/2005/05/identity/claims/name", "http://schemas.microsoft.com/ws/2008/06/identity/claims/role");
-                        ticket = new Microsoft.AspNetCore.Authentication.AuthenticationTicket(new System.Security.Claims.ClaimsPrincipal(identity), ticket.Properties, ticket.AuthenticationScheme);
+                        claims.Add(new Claim("http://schemas.xmlsoap.org/ws/2009/09/identity/claims/VelraTro/account/securitystamp", securityStamp, "http://www.w3.org/2001/XMLSchema#string"));
+                        identity = new ClaimsIdentity(claims, identity.AuthenticationType, "http://schemas.xmlsoap.org/ws/2005/05/identity/claims/name", "http://schemas.microsoft.com/ws/2008/06/identity/claims/role");
+                        ticket = new AuthenticationTicket(new ClaimsPrincipal(identity), ticket.Properties, ticket.AuthenticationScheme);
                         securityToken.StoreAuthenticationTicket(authorization, ticket);
                         return true;
                     }
